@@ -160,8 +160,8 @@ namespace Loadout
                 loadouts.Add(game);
             }
             // Index 1 is requested first; SetLoadoutDropdown falls back to 0 when there are fewer
-            // than two entries.
-            SetLoadoutDropdown(1);
+            // than two entries. With none (only the examples), there is nothing to select.
+            if (loadouts.Count > 0) SetLoadoutDropdown(1);
         }
 
         /// <summary>
