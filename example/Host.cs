@@ -39,34 +39,40 @@ public class Host
     {
         string[] parts = path.Split('/', 2);
         Transform root = UnityEngine.Object.FindObjectsOfType<Transform>(true).FirstOrDefault(t => t.parent == null && t.name == parts[0]);
-        if (root == null || parts.Length == 1) return root;
-        return root.Find(parts[1]) ?? throw new ArgumentException("Nothing at " + path);
+        return root == null || parts.Length == 1 ? root : root.Find(parts[1]);
     }
+
+    static Transform Required(string path) => Find(path) ?? throw new ArgumentException("Nothing at " + path);
 
     /// <summary>Runs one command and a frame after it; false for quit.</summary>
     public bool Execute(string line)
     {
-        string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
+        string rest = words.Length > 1 ? words[1] : "";
         switch (words[0])
         {
             case "quit":
                 return false;
             case "click":
-                Find(words[1]).GetComponent<Button>().onClick.Invoke();
+                Required(rest).GetComponent<Button>().onClick.Invoke();
                 break;
             case "set":
-                Set(Find(words[1]), words.Length > 2 ? words[2] : "");
+                // The path is the longest start of the line that names an object; the value follows it.
+                int end = rest.Length;
+                while (end > 0 && (end < rest.Length && rest[end] != ' ' || Find(rest.Substring(0, end)) == null)) end--;
+                Set(Required(rest.Substring(0, end)), end < rest.Length ? rest.Substring(end + 1) : "");
                 break;
             case "wait":
-                Wait(float.Parse(words[1]));
+                Wait(float.Parse(rest));
                 break;
             case "show":
-                Console.Write(Show(words.Length > 1 ? Find(words[1]) : null));
+                Console.Write(Show(rest == "" ? null : Required(rest)));
                 break;
             case "touch":
-                MarbleBucket bucket = UnityEngine.Object.FindObjectsOfType<MarbleBucket>()[int.Parse(words[1])];
-                Transform marble = UnityEngine.Object.FindObjectOfType<MarbleManager>().structure.marbleParent.Find(words[2]);
+                string[] touch = rest.Split(' ', 2);
+                MarbleBucket bucket = UnityEngine.Object.FindObjectsOfType<MarbleBucket>()[int.Parse(touch[0])];
+                Transform marble = UnityEngine.Object.FindObjectOfType<MarbleManager>().structure.marbleParent.Find(touch[1]);
                 bucket.gameObject.SendMessage("OnTriggerEnter", marble.GetComponent<Collider>());
                 break;
             default:

@@ -12,6 +12,9 @@ public class SaveAndImageTests
         string data = Scene.NewDataFolder();
         Host host = Scene.Start("Wheel", data);
         host.Execute($"set {Scene.Options}StartSpeed/Slider 700");
+        host.Execute($"set {Scene.Options}DecelSpeed/Slider 80");
+        host.Execute($"set {Scene.Options}WheelTickVolume/Slider 0.25");
+        host.Execute($"set {Scene.Options}Framerate/Slider 30");
         host.Execute($"set {Scene.Options}RewardName/Input Spin it");
         host.Execute($"click {Scene.Options}DeleteAfterSelection/Button");
         host.Execute($"set {Scene.Options}Segments/Slider 3");
@@ -25,6 +28,7 @@ public class SaveAndImageTests
         WheelManager wheel = Scene.Find<WheelManager>();
         Assert.Equal(700, wheel.startSpeed);
         Assert.Equal(700, Scene.Get<Slider>(Scene.Options + "StartSpeed/Slider").value);
+        Assert.Equal((80, 0.25f, 30), (wheel.decelSpeed, wheel.tickVolume, Application.targetFrameRate));
         Assert.Equal("Spin it", Scene.Find<TwitchManager>().rewardName);
         Assert.False(wheel.deleteAfterSelection);
         Assert.Equal(new[] { "[0]This is text.", "[1]This is text.", "[2]This is text.", "a: b" }, wheel.GetSegments().Select(s => s.text));

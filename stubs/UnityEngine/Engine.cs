@@ -68,7 +68,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
                     f.SetValue(target, CopyValue(f.GetValue(source), map));
                 }
             }
