@@ -3,6 +3,7 @@
  */
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Build
@@ -81,15 +82,26 @@ public static class Build
         NumberSetting("Framerate", content, SettingTypes.Framerate, 60, options.ChangeFramerate);
     }
 
-    /// <summary>The objects every scene has: camera, managers, the Twitch object (once), a canvas and its options list.</summary>
+    /// <summary>The objects every scene has: camera, managers, the Twitch object (once), a canvas with
+    /// buttons that load each scene, and its options list.</summary>
     public static (GameObject managers, Transform canvas, Transform content, TwitchManager twitch) Common(string rewardName)
     {
         Obj("Main Camera").Add<Camera>();
         if (!GameObject.Find("Twitch"))
         {
             GameObject twitchObject = Obj("Twitch");
-            twitchObject.Add<ChatManager>();
-            twitchObject.Add<RedemptionsManager>();
+            ChatManager chat = twitchObject.Add<ChatManager>();
+            RedemptionsManager redemptions = twitchObject.Add<RedemptionsManager>();
+            redemptions.clientId = Environment.GetEnvironmentVariable("TWITCH_CLIENT_ID") ?? "";
+            redemptions.clientSecret = Environment.GetEnvironmentVariable("TWITCH_CLIENT_SECRET") ?? "";
+            // TWITCH_SERVER (host:port) points HTTP, EventSub and chat at the Twitch stand-in.
+            string server = Environment.GetEnvironmentVariable("TWITCH_SERVER");
+            if (!string.IsNullOrEmpty(server))
+            {
+                TwitchSDK.TwitchApiCallHelper.TwitchServer = "http://" + server;
+                redemptions.eventSubUrl = "ws://" + server + "/ws";
+                chat.server = server.Split(':')[0];
+            }
         }
         GameObject managers = Obj("Managers");
         managers.Add<SaveManager>();
@@ -98,6 +110,8 @@ public static class Build
         TwitchManager twitch = managers.Add<TwitchManager>();
         twitch.rewardName = rewardName;
         Transform canvas = Obj("Canvas").transform;
+        Transform scenes = Obj("Scenes", canvas).transform;
+        foreach (string scene in new[] { "Wheel", "Marbles", "Loadout" }) Button(scene, scenes, () => SceneManager.LoadScene(scene));
         Transform hidden = Obj("HiddenDetails", canvas).transform;
         Transform content = Obj("Content", Obj("Viewport", Obj("Options", hidden).transform).transform).transform;
         content.gameObject.Add<VerticalLayoutGroup>().spacing = 10;

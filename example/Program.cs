@@ -1,8 +1,11 @@
 /*
  * The start: dotnet run --project example -- SCENE [DATA_FOLDER]
- * Loads the scene and reads commands from standard input until quit or the end of the input.
+ * Loads the scene, then runs frames and the commands read from standard input until quit or the
+ * end of the input.
  */
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 
 public static class Program
 {
@@ -15,9 +18,21 @@ public static class Program
         }
         Host host = new Host(args[0], args.Length > 1 ? args[1] : "Data");
         Host.Wait(0.5f);
-        string line;
-        while ((line = Console.ReadLine()) != null)
+        var lines = new BlockingCollection<string>();
+        new Thread(() =>
         {
+            string read;
+            while ((read = Console.ReadLine()) != null) lines.Add(read);
+            lines.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        while (!lines.IsCompleted)
+        {
+            if (!lines.TryTake(out string line, 1000 / 60))
+            {
+                Host.Frame();
+                continue;
+            }
             try
             {
                 if (!host.Execute(line)) break;

@@ -48,8 +48,8 @@ public class TwitchOAuthGetter : IDisposable
     #region public methods
 
     public TwitchOAuthGetter(string twitchClientID, string clientSecret, Action<ApiCodeTokenResponse> onToken, TwitchOAuthScope scopes)
+        : this(twitchClientID, clientSecret, onToken, new string[] { scopes.Scope })
     {
-        new TwitchOAuthGetter(twitchClientID, clientSecret, onToken, new string[] { scopes.Scope });
     }
 
     /// <summary>

@@ -13,6 +13,10 @@ using UnityEngine;
 public class ChatManager : MonoBehaviour
 {
     private string username = "justinfan1234", password = "pass";
+    /// <summary>
+    /// The chat server's address; a setting can point it at another server.
+    /// </summary>
+    public string server = "irc.chat.twitch.tv";
 
     private TcpClient twitchClient;
     private StreamReader reader;
@@ -38,7 +42,7 @@ public class ChatManager : MonoBehaviour
 
     private void Connect()
     {
-        twitchClient = new TcpClient("irc.chat.twitch.tv", 6667);
+        twitchClient = new TcpClient(server, 6667);
         reader = new StreamReader(twitchClient.GetStream());
         writer = new StreamWriter(twitchClient.GetStream());
 
@@ -72,7 +76,6 @@ public class ChatManager : MonoBehaviour
     {
         if (!(twitchClient.Available > 0))
         {
-            Connect();
             return "";
         }
         string message = reader.ReadLine();
@@ -83,8 +86,8 @@ public class ChatManager : MonoBehaviour
             return "";
         }
         // Removes the first three space-separated tokens and the leading ':', so ":a!a@host
-        // PRIVMSG #chan :hi there" yields "hi there". user is set from the third token without its
-        // first character.
+        // PRIVMSG #chan :hi there" yields "hi there". user is the sender, the first token's name
+        // between ':' and '!'.
         string[] x = message.Split(' ');
         string chops = "";
         int _curr = 0;
@@ -94,7 +97,7 @@ public class ChatManager : MonoBehaviour
             _curr++;
             if (_curr == 3)
             {
-                user = _chop.Substring(1);
+                user = x[0].Substring(1).Split('!')[0];
                 break;
             }
         }
