@@ -51,9 +51,12 @@ public class TwitchTests : IClassFixture<StandIn>
             Console.SetOut(console);
             foreach (var setting in settings) Environment.SetEnvironmentVariable(setting.Key, null);
         }
-        int subscriptions = server.Subscriptions;
+        int subscriptions = server.Subscriptions, chatters = server.Chatters;
         server.Approve(Regex.Match(output.ToString(), @"https://id\.twitch\.tv/\S+").Value);
-        Until(() => Scene.Find<RedemptionsManager>().login != "" && server.Subscriptions > subscriptions);
+        Until(() => Scene.Find<RedemptionsManager>().login != "" && server.Subscriptions > subscriptions && server.Chatters > chatters);
+        // ChatManager reads one line a frame and can't see lines its reader has already buffered,
+        // so the server's join lines are let in before the first chat line comes.
+        for (int i = 0; i < 20; i++) { Host.Frame(); Thread.Sleep(10); }
         return host;
     }
 
@@ -120,10 +123,10 @@ public class TwitchTests : IClassFixture<StandIn>
         Host host = SignIn("Wheel", data);
         server.Chat("ann", "from chat");
         Until(() => LastLine("ann") == "from chat");
-        server.Redeem("ann", "Wheel");
-        server.Redeem("bob", "Wheel", "typed");
         server.Redeem("carl", "Marble", "x");
         server.Redeem("dan", "Nothing", "y");
+        server.Redeem("ann", "Wheel");
+        server.Redeem("bob", "Wheel", "typed");
         Until(() => Scene.Find<WheelManager>().GetSegments().Length == 2);
         Assert.Equal(new[] { "ann:from chat", "bob:typed" }, Scene.Find<WheelManager>().GetSegments().Select(s => s.user + ":" + s.text));
 

@@ -31,6 +31,7 @@ public class TwitchStandIn : IDisposable
     readonly List<(StreamWriter writer, string channel)> chatters = new List<(StreamWriter, string)>();
 
     public int Subscriptions => subscribed.Count;
+    public int Chatters { get { lock (chatters) return chatters.Count; } }
 
     public TwitchStandIn(int httpPort, int ircPort = 6667, string login = "streamer", string userId = "1001")
     {
