@@ -35,6 +35,7 @@ public class LoadoutTests
         Assert.Equal(new[] { "" }, Scene.Get<Dropdown>(Games).options.Select(o => o.text));
         Scene.Start("Loadout", data);
         Assert.Empty(Rows());
+        Assert.False(Scene.Find<RedemptionsManager>().checkingScenes);
     }
 
     [Fact]

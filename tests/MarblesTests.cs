@@ -111,7 +111,9 @@ public class MarblesTests
         Assert.True(Host.Find("Canvas/WinPanel").gameObject.activeSelf);
         Assert.Equal("User(2)", Scene.Get<Text>("Canvas/WinPanel/Text").text);
         host.Execute("click Canvas/Spawn");
+        host.Execute("click Canvas/Next");
         Assert.Equal(2, Marbles().Length);
+        Assert.Equal("Plinko", Scene.Find<MarbleManager>().structure.name);
 
         host.Execute("click Canvas/Clear");
         host.Execute("click Canvas/Next");

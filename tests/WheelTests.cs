@@ -60,7 +60,10 @@ public class WheelTests
     [Fact]
     public void TheSegmentsSliderPutsTestSegmentsOnTheWheel()
     {
-        WheelManager wheel = StartWithSegments(5);
+        Host host = Scene.Start("Wheel");
+        host.Execute("click Canvas/Spin");
+        Assert.True(Host.Find("Canvas/Spin").gameObject.activeSelf);
+        WheelManager wheel = StartWithSegments(5, host);
         Assert.Equal(Enumerable.Range(0, 5).Select(i => $"[{i}]This is text."), Texts(wheel));
         Assert.Equal(5, Host.Find("Canvas/WheelObject/SegmentParent").Cast<Transform>().Count(t => t.name.StartsWith("Segment")));
     }
