@@ -17,11 +17,9 @@ public static class Build
         return go;
     }
 
-    public static T Add<T>(this GameObject go) where T : Component => go.AddComponent<T>();
-
     public static Text Label(string name, Transform parent, string text = "")
     {
-        Text label = Obj(name, parent).Add<Text>();
+        Text label = Obj(name, parent).AddComponent<Text>();
         label.text = text;
         return label;
     }
@@ -29,8 +27,8 @@ public static class Build
     public static Button Button(string name, Transform parent, Action onClick = null)
     {
         GameObject go = Obj(name, parent);
-        go.Add<Image>();
-        Button button = go.Add<Button>();
+        go.AddComponent<Image>();
+        Button button = go.AddComponent<Button>();
         if (onClick != null) button.onClick.AddListener(() => onClick());
         return button;
     }
@@ -40,7 +38,7 @@ public static class Build
     {
         GameObject item = Obj(name, content, active);
         ((RectTransform)item.transform).sizeDelta = new Vector2(400, 50);
-        if (type != null) item.Add<SettingsItem>().type = type.Value;
+        if (type != null) item.AddComponent<SettingsItem>().type = type.Value;
         return item;
     }
 
@@ -48,7 +46,7 @@ public static class Build
     public static Slider NumberSetting(string name, Transform content, SettingTypes? type, float value, Action<Slider> onChange, bool active = true)
     {
         GameObject item = Setting(name, content, type, active);
-        Slider slider = Obj("Slider", item.transform).Add<Slider>();
+        Slider slider = Obj("Slider", item.transform).AddComponent<Slider>();
         slider.value = value;
         Label("Text", item.transform, value.ToString());
         slider.onValueChanged.AddListener(_ => onChange(slider));
@@ -67,7 +65,7 @@ public static class Build
 
     public static InputField Input(string name, Transform parent, Action<InputField> onEndEdit = null)
     {
-        InputField input = Obj(name, parent).Add<InputField>();
+        InputField input = Obj(name, parent).AddComponent<InputField>();
         if (onEndEdit != null) input.onEndEdit.AddListener(_ => onEndEdit(input));
         return input;
     }
@@ -86,12 +84,12 @@ public static class Build
     /// buttons that load each scene, and its options list.</summary>
     public static (GameObject managers, Transform canvas, Transform content, TwitchManager twitch) Common(string rewardName)
     {
-        Obj("Main Camera").Add<Camera>();
+        Obj("Main Camera").AddComponent<Camera>();
         if (!GameObject.Find("Twitch"))
         {
             GameObject twitchObject = Obj("Twitch");
-            ChatManager chat = twitchObject.Add<ChatManager>();
-            RedemptionsManager redemptions = twitchObject.Add<RedemptionsManager>();
+            ChatManager chat = twitchObject.AddComponent<ChatManager>();
+            RedemptionsManager redemptions = twitchObject.AddComponent<RedemptionsManager>();
             redemptions.clientId = Environment.GetEnvironmentVariable("TWITCH_CLIENT_ID") ?? "";
             redemptions.clientSecret = Environment.GetEnvironmentVariable("TWITCH_CLIENT_SECRET") ?? "";
             // TWITCH_SERVER (host:port) points HTTP, EventSub and chat at the Twitch stand-in.
@@ -104,17 +102,17 @@ public static class Build
             }
         }
         GameObject managers = Obj("Managers");
-        managers.Add<SaveManager>();
-        managers.Add<GameManager>();
-        managers.Add<UIManager>();
-        TwitchManager twitch = managers.Add<TwitchManager>();
+        managers.AddComponent<SaveManager>();
+        managers.AddComponent<GameManager>();
+        managers.AddComponent<UIManager>();
+        TwitchManager twitch = managers.AddComponent<TwitchManager>();
         twitch.rewardName = rewardName;
         Transform canvas = Obj("Canvas").transform;
         Transform scenes = Obj("Scenes", canvas).transform;
         foreach (string scene in new[] { "Wheel", "Marbles", "Loadout" }) Button(scene, scenes, () => SceneManager.LoadScene(scene));
         Transform hidden = Obj("HiddenDetails", canvas).transform;
         Transform content = Obj("Content", Obj("Viewport", Obj("Options", hidden).transform).transform).transform;
-        content.gameObject.Add<VerticalLayoutGroup>().spacing = 10;
+        content.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 10;
         return (managers, canvas, content, twitch);
     }
 

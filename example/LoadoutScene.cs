@@ -12,21 +12,21 @@ public static class LoadoutScene
     public static void Create()
     {
         var (managers, canvas, content, twitch) = Common("Loadout");
-        LoadoutManager loadout = managers.Add<LoadoutManager>();
+        LoadoutManager loadout = managers.AddComponent<LoadoutManager>();
 
         Label("Text", Button("NextInQueue", canvas, loadout.NextInQueue).transform);
         Transform display = Obj("Loadout Display", canvas).transform;
         GameObject row = Obj("Template", display, false);
         ((RectTransform)row.transform).sizeDelta = new Vector2(600, 125);
-        row.Add<Image>().sprite = new Sprite { name = "Row" };
-        row.Add<Button>();
+        row.AddComponent<Image>().sprite = new Sprite { name = "Row" };
+        row.AddComponent<Button>();
         Label("Text", row.transform);
         Obj("Lock", row.transform, false);
-        Obj("Image", row.transform).Add<Image>();
+        Obj("Image", row.transform).AddComponent<Image>();
 
-        LoadoutOptionsManager options = content.parent.parent.parent.gameObject.Add<LoadoutOptionsManager>();
+        LoadoutOptionsManager options = content.parent.parent.parent.gameObject.AddComponent<LoadoutOptionsManager>();
         GameObject gameSelect = Setting("Game Select", content, SettingTypes.LoadoutGame);
-        Dropdown games = gameSelect.Add<Dropdown>();
+        Dropdown games = gameSelect.AddComponent<Dropdown>();
         games.options.Add(new Dropdown.OptionData(""));
         games.onValueChanged.AddListener(_ => options.ChangeGame(games));
         RewardNameSetting(content, options, twitch);

@@ -13,8 +13,8 @@ public static class MarblesScene
         var (managers, canvas, content, twitch) = Common("Marble");
 
         GameObject prefab = Obj("Marble", Obj("Prefabs", active: false).transform);
-        prefab.Add<MeshRenderer>();
-        prefab.Add<Collider>();
+        prefab.AddComponent<MeshRenderer>();
+        prefab.AddComponent<Collider>();
 
         Transform levels = Obj("MarbleLevels").transform;
         MarbleStructure plinko = Structure("Plinko", levels, prefab, true);
@@ -22,26 +22,26 @@ public static class MarblesScene
         Transform bottom = plinko.transform.Find("Bottom");
         Transform bucket = Obj("Template", bottom, false).transform;
         GameObject collect = Obj("Collect", bucket);
-        collect.Add<MarbleBucket>();
-        collect.Add<Collider>();
+        collect.AddComponent<MarbleBucket>();
+        collect.AddComponent<Collider>();
         Obj("WallL", bucket, x: -0.5f);
         Obj("WallR", bucket, x: 0.5f);
-        plinko.transform.Find("Board").gameObject.Add<PlinkoCreator>();
+        plinko.transform.Find("Board").gameObject.AddComponent<PlinkoCreator>();
 
         MarbleStructure funnel = Structure("Funnel", levels, prefab, false);
         funnel.requiresBuckets = false;
         funnel.releaseDoor = Obj("Door", funnel.transform, y: 4);
         GameObject onlyBucket = Obj("Bucket", funnel.transform.Find("Bottom"));
-        onlyBucket.Add<MarbleBucket>();
-        onlyBucket.Add<Collider>();
+        onlyBucket.AddComponent<MarbleBucket>();
+        onlyBucket.AddComponent<Collider>();
 
         GameObject managerObject = Obj("MarbleManager");
-        MarbleManager marbles = managerObject.Add<MarbleManager>();
+        MarbleManager marbles = managerObject.AddComponent<MarbleManager>();
         Set(marbles, "levelsParent", levels);
         marbles.structure = plinko;
 
         Label("Text", Obj("WinPanel", canvas, false).transform);
-        MarbleOptionsManager options = content.parent.parent.parent.gameObject.Add<MarbleOptionsManager>();
+        MarbleOptionsManager options = content.parent.parent.parent.gameObject.AddComponent<MarbleOptionsManager>();
         RewardNameSetting(content, options, twitch);
         ToggleSetting("MultipleEntries", content, SettingTypes.MarblesMultipleEntries, marbles.multipleEntries, options.MultipleEntries);
         NumberSetting("Win Chance", content, SettingTypes.MarbleChance, marbles.chance, options.WinChance);
@@ -63,7 +63,7 @@ public static class MarblesScene
     static MarbleStructure Structure(string name, Transform levels, GameObject prefab, bool active)
     {
         GameObject level = Obj(name, levels, false);
-        MarbleStructure structure = level.Add<MarbleStructure>();
+        MarbleStructure structure = level.AddComponent<MarbleStructure>();
         structure.marblePrefab = prefab;
         Obj("Spawn", level.transform, y: 8).transform.localScale = new Vector3(4, 1, 1);
         Obj("Marbles", level.transform);

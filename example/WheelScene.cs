@@ -12,21 +12,21 @@ public static class WheelScene
         var (managers, canvas, content, twitch) = Common("Wheel");
 
         GameObject wheelObject = Obj("WheelObject", canvas);
-        wheelObject.Add<Image>();
-        WheelManager wheel = wheelObject.Add<WheelManager>();
+        wheelObject.AddComponent<Image>();
+        WheelManager wheel = wheelObject.AddComponent<WheelManager>();
         Transform segmentParent = Obj("SegmentParent", wheelObject.transform).transform;
         Transform template = Obj("Template", segmentParent, false).transform;
-        template.gameObject.Add<Slider>();
-        Obj("Fill", template).Add<Image>();
+        template.gameObject.AddComponent<Slider>();
+        Obj("Fill", template).AddComponent<Image>();
         Label("Text", Obj("TextHolder", template).transform).transform.localPosition = new Vector3(0, 200, 0);
-        Obj("Model", Obj("Pointer", wheelObject.transform, y: 300).transform).Add<Image>();
+        Obj("Model", Obj("Pointer", wheelObject.transform, y: 300).transform).AddComponent<Image>();
         Set(wheel, "parent", segmentParent);
         Set(wheel, "tickSound", new AudioClip { name = "Tick", length = 0.1f });
 
         Button("Spin", canvas, wheel.SpinWheel);
         GameObject resultScreen = Obj("ResultScreen", canvas, false);
         GameObject display = Obj("Display", Obj("ResultParent", resultScreen.transform).transform);
-        display.Add<GrowScript>();
+        display.AddComponent<GrowScript>();
         Label("Text", Obj("User", display.transform).transform);
         Label("Text", display.transform);
         Button("Close", resultScreen.transform, () => resultScreen.SetActive(false));
@@ -34,7 +34,7 @@ public static class WheelScene
         SegmentWindow(canvas);
         ColorWindow(canvas);
 
-        WheelOptionsManager options = content.parent.parent.parent.gameObject.Add<WheelOptionsManager>();
+        WheelOptionsManager options = content.parent.parent.parent.gameObject.AddComponent<WheelOptionsManager>();
         NumberSetting("StartSpeed", content, SettingTypes.StartSpeed, wheel.startSpeed, options.ChangeStartSpeed);
         NumberSetting("DecelSpeed", content, SettingTypes.DecelSpeed, wheel.decelSpeed, options.ChangeDecelSpeed);
         RewardNameSetting(content, options, twitch);
@@ -49,9 +49,9 @@ public static class WheelScene
     static void SegmentWindow(Transform canvas)
     {
         GameObject window = Obj("Segments", canvas, false);
-        SegmentDisplay segments = window.Add<SegmentDisplay>();
+        SegmentDisplay segments = window.AddComponent<SegmentDisplay>();
         Transform list = Obj("Content", Obj("Viewport", Obj("Scroll View", window.transform).transform).transform).transform;
-        list.gameObject.Add<VerticalLayoutGroup>().spacing = 10;
+        list.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 10;
         GameObject item = Obj("Template", list, false);
         ((RectTransform)item.transform).sizeDelta = new Vector2(400, 100);
         Transform top = Obj("Top", item.transform).transform;
@@ -67,9 +67,9 @@ public static class WheelScene
     static void ColorWindow(Transform canvas)
     {
         GameObject window = Obj("Colors", canvas, false);
-        ColorView colors = window.Add<ColorView>();
+        ColorView colors = window.AddComponent<ColorView>();
         Transform list = Obj("Content", Obj("Viewport", Obj("Scroll View", window.transform).transform).transform).transform;
-        GridLayoutGroup grid = list.gameObject.Add<GridLayoutGroup>();
+        GridLayoutGroup grid = list.gameObject.AddComponent<GridLayoutGroup>();
         grid.cellSize = new Vector2(150, 150);
         grid.spacing = new Vector2(10, 10);
         GameObject item = Obj("Template", list, false);
@@ -78,7 +78,7 @@ public static class WheelScene
         Transform itemOptions = Obj("Options", top).transform;
         Button("Remove", itemOptions);
         Obj("Panel", Button("Edit", itemOptions).transform);
-        Obj("Bottom", item.transform).Add<Image>();
+        Obj("Bottom", item.transform).AddComponent<Image>();
 
         GameObject editMenu = Obj("Edit Menu", window.transform, false);
         Transform editDisplay = Obj("Display", editMenu.transform).transform;
@@ -86,11 +86,11 @@ public static class WheelScene
         Transform sliders = Obj("Colors", editDisplay).transform;
         foreach (string channel in new[] { "Red", "Green", "Blue" })
         {
-            Slider slider = Obj("Slider", Obj(channel, sliders).transform).Add<Slider>();
+            Slider slider = Obj("Slider", Obj(channel, sliders).transform).AddComponent<Slider>();
             slider.onValueChanged.AddListener(_ => colors.UpdateColorDisplay(slider));
         }
         GameObject preview = Obj("Preview", editDisplay);
-        preview.Add<Image>();
+        preview.AddComponent<Image>();
         Obj("Check", Button("Button", Obj("Transparency", preview.transform).transform).transform);
         Button("Save", editMenu.transform);
         Button("Close", editMenu.transform, () => editMenu.SetActive(false));
