@@ -37,31 +37,32 @@ public class SaveManager : MonoBehaviour
         return Application.dataPath + addition;
     }
 
-    private string GetSettingPath(SettingsItem item)
+    private string GetSaveFolder()
     {
-        return GetDatapath("/Saves/" + SceneManager.GetActiveScene().name + datapathAddition + "/" + item.type + ".txt");
+        return GetDatapath("/Saves/" + SceneManager.GetActiveScene().name + datapathAddition + "/");
     }
 
     public void Save()
     {
         if (loading) return;
 
+        string folder = GetSaveFolder();
+        Directory.CreateDirectory(folder);
         foreach (SettingsItem item in items)
         {
-            string path = GetSettingPath(item);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, item.Save(false));
+            File.WriteAllText(folder + item.type + ".txt", item.Save(false));
         }
     }
 
     public void Load()
     {
+        string folder = GetSaveFolder();
         loading = true;
         try
         {
             foreach (SettingsItem item in items)
             {
-                string path = GetSettingPath(item);
+                string path = folder + item.type + ".txt";
                 if (File.Exists(path)) { item.Load(File.ReadAllText(path)); }
             }
         }

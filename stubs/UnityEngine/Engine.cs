@@ -307,8 +307,7 @@ namespace UnityEngine
             if (!messages.TryGetValue((type, method), out MethodInfo info))
             {
                 for (Type t = type; info == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    info = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args.Select(a => a.GetType()).ToArray(), null)
-                        ?? t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                    info = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
                 messages[(type, method)] = info;
             }
             if (info == null) return;
