@@ -49,6 +49,16 @@ public class LoadoutTests
     }
 
     [Fact]
+    public void AFolderGameRollsBeforeAnyRowIsShown()
+    {
+        Host host = Scene.Start("Loadout", Data(("Classes/Medic.txt", "Bandage"), ("Classes/Sniper.txt", "Rifle")));
+        string[] rolls = { "Medic,Bandage", "Sniper,Rifle" };
+        Assert.Contains(string.Join(",", Items()), rolls);
+        host.Execute("click Canvas/Roll");
+        Assert.Contains(string.Join(",", Items()), rolls);
+    }
+
+    [Fact]
     public void CountsSetHowManyItemsEachSectionGivesWithOrWithoutDupes()
     {
         Host host = Scene.Start("Loadout", Data(("A.txt", "3\nx\ny\nz\n~1\nw\n"), ("B.txt", "2\nsame\n"),

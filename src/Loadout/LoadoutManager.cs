@@ -298,9 +298,9 @@ namespace Loadout
         }
 
         /// <summary>
-        /// For a loadout with children, first picks a child, either at random or the one matching
-        /// the locked first row. The child's name becomes item 0, which shifts all later positions
-        /// by one. It then picks amount[s] random lines from each section s.
+        /// For a loadout with children, first picks a child, either at random (also when no rows are
+        /// shown yet) or the one matching the locked first row. The child's name becomes item 0,
+        /// which shifts all later positions by one. It then picks amount[s] random lines from each section s.
         /// </summary>
         private GeneratedLoadout GetRandomLoadout(Loadout loadout)
         {
@@ -312,7 +312,7 @@ namespace Loadout
             List<string> _items = new List<string>();
             if (loadout.children != null)
             {
-                if (locks[0] == "")
+                if (locks.Length == 0 || locks[0] == "")
                 {
                     loadout = loadout.children[UnityEngine.Random.Range(0, loadout.children.Length)];
                 }
