@@ -40,7 +40,9 @@ public static class MarblesScene
         Set(marbles, "levelsParent", levels);
         marbles.structure = plinko;
 
-        Label("Text", Obj("WinPanel", canvas, false).transform);
+        GameObject winPanel = Obj("WinPanel", canvas, false);
+        Label("Text", winPanel.transform);
+        Button("Close", winPanel.transform, () => winPanel.SetActive(false));
         MarbleOptionsManager options = content.parent.parent.parent.gameObject.AddComponent<MarbleOptionsManager>();
         RewardNameSetting(content, options, twitch);
         ToggleSetting("MultipleEntries", content, SettingTypes.MarblesMultipleEntries, marbles.multipleEntries, options.MultipleEntries);
