@@ -298,9 +298,10 @@ namespace Loadout
         }
 
         /// <summary>
-        /// For a loadout with children, first picks a child, either at random (also when no rows are
-        /// shown yet) or the one matching the locked first row. The child's name becomes item 0,
-        /// which shifts all later positions by one. It then picks amount[s] random lines from each section s.
+        /// For a loadout with children, first picks a child, either at random (also when no rows
+        /// are shown yet) or the one matching the locked first row. The child's name becomes item
+        /// 0, which shifts all later positions by one. It then picks amount[s] random lines from
+        /// each section s.
         /// </summary>
         private GeneratedLoadout GetRandomLoadout(Loadout loadout)
         {
