@@ -59,7 +59,7 @@ public class ColorView : MonoBehaviour {
         int curItemsInRow = 0;
         foreach (ColorDisplay color in manager.creator.segmentColors) {
             allColors.Add(color);
-            DisplayColor(color, content).name = string.Format("Color {0}", allColors.Count + 1);
+            DisplayColor(color, content).name = string.Format("Color {0}", allColors.Count);
             curItemsInRow++;
             if (curItemsInRow >= maxItemsPerRow) {
                 curItemsInRow = 0;

@@ -13,7 +13,7 @@ public class GrowScript : MonoBehaviour
     }
 
     private void Update() {
-        if (transform.localScale == originalScale) return;
+        if (originalScale == new Vector3(0, 0, 0) || transform.localScale == originalScale) return;
         transform.localScale = Vector3.Slerp(transform.localScale, originalScale, speed);
     }
 }

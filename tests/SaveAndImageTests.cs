@@ -23,6 +23,7 @@ public class SaveAndImageTests
         host.Execute("click Canvas/Segments/Add");
         Scene.Find<WheelManager>().LoadColors(new[] { "App Background:0,255,0,0", "Red:255,0,0,255" });
         Scene.Find<SaveManager>().Save();
+        File.AppendAllText(Path.Combine(data, "Saves", "Wheel", "WheelSegments.txt"), "\nno colon\n");
 
         Scene.Start("Wheel", data);
         WheelManager wheel = Scene.Find<WheelManager>();

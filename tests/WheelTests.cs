@@ -22,6 +22,11 @@ public class WheelTests
     public void SpinTicksSlowsAndShowsTheSegmentNearestThePointer()
     {
         WheelManager wheel = StartWithSegments(4);
+        // A result screen left open before the first result keeps its display's size to grow back to.
+        Transform display = Host.Find("Canvas/ResultScreen/ResultParent/Display");
+        display.parent.parent.gameObject.SetActive(true);
+        Host.Wait(0.5f);
+        Assert.True(display.localScale == Vector3.one);
         Host.Find("Canvas/Spin").GetComponent<Button>().onClick.Invoke();
         Host.Wait(0.5f);
         Assert.False(Host.Find("Canvas/Spin").gameObject.activeSelf);
@@ -32,6 +37,7 @@ public class WheelTests
         Vector3 pointer = Host.Find("Canvas/WheelObject/Pointer").position;
         WheelSegment nearest = wheel.GetSegments().OrderBy(s => Vector3.Distance(pointer, s.transform.GetComponentInChildren<Text>().transform.position)).First();
         Assert.True(Host.Find("Canvas/ResultScreen").gameObject.activeSelf);
+        Assert.True(display.localScale == Vector3.one);
         Assert.Equal(nearest.text, Scene.Get<Text>("Canvas/ResultScreen/ResultParent/Display/Text").text);
         Assert.Equal("User", Scene.Get<Text>("Canvas/ResultScreen/ResultParent/Display/User/Text").text);
         Assert.True(Host.Find("Canvas/Spin").gameObject.activeSelf);
@@ -92,17 +98,17 @@ public class WheelTests
         WheelManager wheel = Scene.Find<WheelManager>();
         host.Execute("click Canvas/ViewColors");
         Assert.Equal("App Background", Scene.Get<Text>(ColorList + "App Background/Top/Name").text);
-        Assert.Equal("Color 2", Scene.Get<Text>(ColorList + "Color 3/Top/Name").text);
+        Assert.Equal("Color 2", Scene.Get<Text>(ColorList + "Color 2/Top/Name").text);
 
         host.Execute("click Canvas/Colors/AddColor");
         Assert.Equal(3, wheel.creator.segmentColors.Length);
-        host.Execute($"click {ColorList}Color 2/Top/Options/Edit");
+        host.Execute($"click {ColorList}Color 1/Top/Options/Edit");
         host.Execute("set Canvas/Colors/Edit Menu/Display/Colors/Red/Slider 10");
         host.Execute("set Canvas/Colors/Edit Menu/Display/Colors/Green/Slider 20");
         host.Execute("set Canvas/Colors/Edit Menu/Display/Colors/Blue/Slider 30");
         host.Execute("click Canvas/Colors/Edit Menu/Save");
         Assert.Equal(new Color32(10, 20, 30, 255), wheel.creator.segmentColors[0].color);
-        host.Execute($"click {ColorList}Color 3/Top/Options/Remove");
+        host.Execute($"click {ColorList}Color 2/Top/Options/Remove");
         Assert.Equal(new[] { "Color 1", "Color 2" }, wheel.creator.segmentColors.Select(c => c.name));
         Assert.Equal(new Color32(10, 20, 30, 255), wheel.creator.segmentColors[0].color);
 
