@@ -69,12 +69,16 @@ public class LoadoutTests
         Assert.Equal(new[] { "same", "same" }, Items());
         host.Execute($"set {Games} 0");
         Assert.Contains(string.Join(",", Items()), new[] { "One,p,q", "Two,r,s" });
+
+        // A section gives what lines it has: two of three here, none after the trailing '~'.
+        Scene.Start("Loadout", Data(("Short.txt", "3\nu\nv\n~\n")));
+        Assert.Equal(new[] { "u", "v" }, Items().OrderBy(i => i));
     }
 
     [Fact]
     public void ALockedRowKeepsItsItem()
     {
-        Host host = Scene.Start("Loadout", Data(("Guns.txt", "a\nb\nc\nd\ne\nf\ng\nh\n~x\ny\nz\n")));
+        Host host = Scene.Start("Loadout", Data(("Guns.txt", "a\nb\nc\nd\ne\nf\ng\nh\n~x\ny\nz\n"), ("Classes/Medic.txt", "Bandage")));
         string kept = Items()[0];
         host.Execute($"click Canvas/Loadout Display/{kept}");
         for (int i = 0; i < 5; i++)
@@ -83,6 +87,8 @@ public class LoadoutTests
             Assert.Equal(kept, Items()[0]);
         }
         Assert.True(Rows()[0].Find("Lock").gameObject.activeSelf);
+        host.Execute($"set {Games} 0");
+        Assert.Equal(new[] { "Medic", "Bandage" }, Items());
     }
 
     [Fact]

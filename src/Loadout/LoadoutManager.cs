@@ -299,9 +299,9 @@ namespace Loadout
 
         /// <summary>
         /// For a loadout with children, first picks a child, either at random (also when no rows
-        /// are shown yet) or the one matching the locked first row. The child's name becomes item
-        /// 0, which shifts all later positions by one. It then picks amount[s] random lines from
-        /// each section s.
+        /// are shown yet or no child matches the locked first row) or the one matching it. The
+        /// child's name becomes item 0, which shifts all later positions by one. It then picks
+        /// amount[s] random lines from each section s, fewer when the section runs out.
         /// </summary>
         private GeneratedLoadout GetRandomLoadout(Loadout loadout)
         {
@@ -313,7 +313,7 @@ namespace Loadout
             List<string> _items = new List<string>();
             if (loadout.children != null)
             {
-                if (locks.Length == 0 || locks[0] == "")
+                if (locks.Length == 0 || locks[0] == "" || !Array.Exists(loadout.children, l => l.name == locks[0]))
                 {
                     loadout = loadout.children[UnityEngine.Random.Range(0, loadout.children.Length)];
                 }
@@ -342,7 +342,7 @@ namespace Loadout
 
             for (int _segment = 0; _segment < loadout.segments.Length; _segment++)
             {
-                for (int _segmentAmount = 0; _segmentAmount < loadout.amount[_segment]; _segmentAmount++)
+                for (int _segmentAmount = 0; _segmentAmount < loadout.amount[_segment] && _segments[_segment].Count > 0; _segmentAmount++)
                 {
                     string item = _segments[_segment][UnityEngine.Random.Range(0, _segments[_segment].Count)];
                     // _skipAmount is this item's row index, so a lock on row n replaces the nth
