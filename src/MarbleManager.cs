@@ -46,7 +46,7 @@ public class MarbleManager : MonoBehaviour
 
         foreach (var input in inputs) 
         {
-            SpawnMarble(input.user);
+            SpawnMarble(input);
         }
 
         if (redeems.checkingScenes) { redeems.CheckAllScenes(); }
@@ -255,7 +255,7 @@ public class MarbleManager : MonoBehaviour
 
     public void ClearMarbles() 
     {
-        if (!structure.marbleParent) { return; }
+        if (!structure || !structure.marbleParent) { return; }
 
         foreach (Transform child in structure.marbleParent) 
         {

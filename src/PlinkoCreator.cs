@@ -53,7 +53,7 @@ public class PlinkoCreator : MonoBehaviour
             if (i % 2 != 0) 
             {
                 count = pinCount - 1;
-                scale = transform.localScale.x - (transform.localScale.x / count);
+                scale = transform.localScale.x - (transform.localScale.x / pinCount);
             }
 
             for (int j = 0; j<count; j++) 

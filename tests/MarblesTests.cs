@@ -22,6 +22,16 @@ public class MarblesTests
     }
 
     [Fact]
+    public void AStructureLeftUnsetIsTakenFromTheActiveLevel()
+    {
+        new Host("Marbles", Scene.NewDataFolder());
+        MarbleManager marbles = Scene.Find<MarbleManager>();
+        marbles.structure = null;
+        Host.Frame();
+        Assert.Equal("Plinko", marbles.structure.name);
+    }
+
+    [Fact]
     public void StructuresCycleShowTheirOptionsAndLoadTheirOwnSaves()
     {
         string data = Scene.NewDataFolder();
@@ -76,6 +86,13 @@ public class MarblesTests
         Scene.Find<MarbleManager>().SpawnMarble(new UserInput("ann", ""));
         Scene.Find<MarbleManager>().SpawnMarble(new UserInput("ann", ""));
         Assert.Single(Marbles(), "ann");
+
+        // Redemptions that waited for the scene follow the same rule.
+        host.Execute("click Canvas/Scenes/Wheel");
+        for (int i = 0; i < 2; i++) Scene.Find<RedemptionsManager>().AddRedemption(new UserInput("bob", "", "Marble"));
+        host.Execute("click Canvas/Scenes/Marbles");
+        host.Execute("wait 0");
+        Assert.Equal(new[] { "bob" }, Marbles());
     }
 
     [Fact]

@@ -132,7 +132,7 @@ public class TwitchTests : IClassFixture<StandIn>
 
         host.Execute("click Canvas/Scenes/Marbles");
         host.Execute("wait 0");
-        Assert.NotNull(Host.Find("MarbleLevels/Plinko/Marbles/carl(0)"));
+        Assert.NotNull(Host.Find("MarbleLevels/Plinko/Marbles/carl"));
         server.Redeem("erin", "Marble");
         Until(() => Host.Find("MarbleLevels/Plinko/Marbles/erin") != null);
 
