@@ -118,11 +118,13 @@ public class TwitchOAuthGetter : IDisposable
         var code = request.QueryString.Get("code");
         var state = request.QueryString.Get("state");
 
-        // A missing code or a state mismatch skips the exchange, but the request is still answered
-        // and the listener is still stopped, so only the first request is ever handled.
+        // A missing code or a state mismatch skips the exchange, and a failed exchange is logged, but
+        // the request is still answered and the listener is still stopped, so only the first request
+        // is ever handled.
         if (!string.IsNullOrEmpty(code) && state == _twitchAuthStateVerify)
         {
-            GetTokenFromCode(code);
+            try { GetTokenFromCode(code); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         var response = context.Response;

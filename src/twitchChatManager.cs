@@ -42,6 +42,8 @@ public class ChatManager : MonoBehaviour
 
     private void Connect()
     {
+        // A reconnect first closes the old socket and with it the stream of its reader and writer.
+        if (twitchClient != null) twitchClient.Close();
         twitchClient = new TcpClient(server, 6667);
         reader = new StreamReader(twitchClient.GetStream());
         writer = new StreamWriter(twitchClient.GetStream());
@@ -80,6 +82,12 @@ public class ChatManager : MonoBehaviour
         }
         string message = reader.ReadLine();
         string user = "";
+        // A ping is answered so the server keeps the connection open.
+        if (message.StartsWith("PING"))
+        {
+            writer.WriteLine("PONG" + message.Substring(4));
+            writer.Flush();
+        }
         // Only chat lines are kept; pings and other server lines return "".
         if (!message.Contains("PRIVMSG"))
         {
