@@ -84,7 +84,7 @@ public class ColorView : MonoBehaviour {
     #endregion
     #region Event Functions
     public void Add() {
-        Color32 randColor = new Color32((byte)Random.Range(0, 255), (byte)Random.Range(0, 255), (byte)Random.Range(0, 255), (byte)255);
+        Color32 randColor = new Color32((byte)Random.Range(0, 255), (byte)Random.Range(0, 255), (byte)Random.Range(0, 255), 255);
         allColors.Add(new ColorDisplay(string.Format("Color {0}", allColors.Count + 1), randColor));
         manager.creator.segmentColors = allColors.ToArray();
         DisplayColors();
@@ -123,9 +123,9 @@ public class ColorView : MonoBehaviour {
         Transform editMenu = transform.Find("Edit Menu");
         Transform display = editMenu.Find("Display");
         display.Find("Header").GetComponent<Text>().text = color.name;
-        display.Find("Colors").GetChild(0).GetComponentInChildren<Slider>().value = (float)color.color.r;
-        display.Find("Colors").GetChild(1).GetComponentInChildren<Slider>().value = (float)color.color.g;
-        display.Find("Colors").GetChild(2).GetComponentInChildren<Slider>().value = (float)color.color.b;
+        display.Find("Colors").GetChild(0).GetComponentInChildren<Slider>().value = color.color.r;
+        display.Find("Colors").GetChild(1).GetComponentInChildren<Slider>().value = color.color.g;
+        display.Find("Colors").GetChild(2).GetComponentInChildren<Slider>().value = color.color.b;
         display.Find("Preview").GetComponent<Image>().color = color.color;
         Button saveButton = editMenu.Find("Save").GetComponent<Button>();
         saveButton.onClick.RemoveAllListeners();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using System.Collections.Generic;
 
 public class MarbleManager : MonoBehaviour
@@ -33,7 +32,7 @@ public class MarbleManager : MonoBehaviour
 
         ChangeStructure(allStructures[structureNum]);
         twitch = FindObjectOfType<TwitchManager>();
-        twitch.rewardEvent.AddListener(new UnityAction<UserInput>(SpawnMarble));
+        twitch.rewardEvent.AddListener(SpawnMarble);
 
         RedemptionsManager redeems = FindObjectOfType<RedemptionsManager>();
         UserInput[] inputs = redeems.GetRewardsByName(twitch.rewardName);
@@ -164,10 +163,10 @@ public class MarbleManager : MonoBehaviour
             
             if (i == 1) 
             {
-                bucket.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(new UnityAction<Transform>(GetWinner));
+                bucket.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(GetWinner);
             } else 
             {
-                bucket.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(new UnityAction<Transform>(DeleteMarble));
+                bucket.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(DeleteMarble);
             }
         }        
     }
@@ -175,7 +174,7 @@ public class MarbleManager : MonoBehaviour
     private void SetBucket() 
     {
         Transform obj = GameObject.Find("MarbleLevels").transform.Find(structure.name).Find("Bottom");
-        obj.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(new UnityAction<Transform>(GetWinner));
+        obj.GetComponentInChildren<MarbleBucket>().collectEvent.AddListener(GetWinner);
     }
 
     public void GetWinner(Transform marble)
@@ -206,7 +205,7 @@ public class MarbleManager : MonoBehaviour
 
         for (int i = 0; i<int.Parse(input.text); i++) 
         {
-            SpawnMarble(new UserInput($"{"User"}({structure.marbleParent.childCount})",""));
+            SpawnMarble(new UserInput($"User({structure.marbleParent.childCount})",""));
         }
     }
 

@@ -196,7 +196,7 @@ public class WheelManager : MonoBehaviour
     public string[] LoadSegments(string[] segments) {
         for (int i = 0; i < segments.Length; i++) {
             if (!segments[i].Contains(':')) continue;
-            var user = segments[i].Split(':')[0]; user = user.Substring(0, user.Length);
+            var user = segments[i].Split(':')[0];
             UpdateWheel(false, new UserInput(user, segments[i].Substring(user.Length + 1)));
         }
         return segments;

@@ -141,7 +141,6 @@ namespace Loadout
                 CreateExample(dataPath);
                 return;
             }
-            List<Loadout> childrenLoadouts = new List<Loadout>();
             foreach (string _subdir in Directory.GetDirectories(dataPath))
             {
                 // Paths containing "Example" or ".meta" are skipped, which keeps the seeded sample
@@ -154,7 +153,6 @@ namespace Loadout
                                 GetFiles(Directory.GetFiles(_subdir), _subdir));
                 loadouts.Add(game);
             }
-            childrenLoadouts.Clear();
             foreach (Loadout game in GetFiles(Directory.GetFiles(dataPath), dataPath))
             {
                 loadouts.Add(game);
@@ -279,8 +277,7 @@ namespace Loadout
                 DisplayLoadout(GetRandomLoadout(selectedLoadout));
                 return;
             }
-            GeneratedLoadout _gl = GetRandomLoadout(selectedLoadout);
-            queue.Add(_gl);
+            queue.Add(GetRandomLoadout(selectedLoadout));
             if (queue.Count <= 1)
             {
                 DisplayLoadout(queue[0]);
@@ -334,7 +331,7 @@ namespace Loadout
 
             // Fresh lists are built from ReadFile on every roll, so removals made under noDupes
             // never alter the stored section text.
-            List<List<string>> _segments = new List<List<string>>(); ;
+            List<List<string>> _segments = new List<List<string>>();
             foreach (string _file in loadout.segments)
             {
                 _segments.Add(ReadFile(_file));
@@ -469,7 +466,7 @@ namespace Loadout
                         // gives 100/2 - 0.75 = 49.25, so it is drawn 98.5 by 49.25. A 50x100 image
                         // (ratio 0.5) keeps 100 and is drawn 50 by 100. The text then gets the row
                         // width minus 100 minus the image width.
-                        float ratio = (float)s.texture.width / (float)s.texture.height;
+                        float ratio = (float)s.texture.width / s.texture.height;
                         if (ratio > 0.75f)
                         {
                             textHeight = textHeight / ratio - 0.75f;
@@ -555,7 +552,7 @@ namespace Loadout
                 foreach (string line in ReadFile(segemntFile))
                 {
                     Texture2D placeHolder = UIManager.TryGetImage(spritesPath, line);
-                    if ((bool)placeHolder)
+                    if (placeHolder)
                     {
                         allSprites.Add(UIManager.Texture2DToSprite(placeHolder));
                     }
