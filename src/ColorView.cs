@@ -52,9 +52,9 @@ public class ColorView : MonoBehaviour {
                     Destroy(child.gameObject);
         }
         if (allColors.Count > 0) allColors.Clear();
-        var cellsize = content.GetComponent<GridLayoutGroup>();
-        var maxItemsPerRow = (int)(Screen.currentResolution.width / (cellsize.cellSize.x + cellsize.spacing.x - (cellsize.spacing.x * 2)));
-        var yChange = cellsize.cellSize.y + cellsize.spacing.y;
+        var grid = content.GetComponent<GridLayoutGroup>();
+        var maxItemsPerRow = (int)(Screen.currentResolution.width / (grid.cellSize.x + grid.spacing.x - (grid.spacing.x * 2)));
+        var yChange = grid.cellSize.y + grid.spacing.y;
         var yPosition = yChange;
         int curItemsInRow = 0;
         foreach (ColorDisplay color in manager.creator.segmentColors) {

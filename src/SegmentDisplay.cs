@@ -6,14 +6,14 @@ public class SegmentDisplay : MonoBehaviour
     WheelManager wheelManager;
     Transform parent;
     bool initialized;
-    private void Initialiaze() {
+    private void Initialize() {
         if (initialized) return;
         parent = transform.Find("Scroll View").Find("Viewport").Find("Content");
         wheelManager = FindObjectOfType<WheelManager>();
         initialized = true;
     }
     public void View() {
-        Initialiaze();
+        Initialize();
         if (parent.childCount > 1) {
             foreach (Transform child in parent)
                 if (!child.name.Contains("Template"))

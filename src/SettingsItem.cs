@@ -74,12 +74,12 @@ public class SettingsItem : MonoBehaviour
                 }
                 else 
                 {
-                    List<string> segemnts = new List<string>();
-                    foreach (var segemnt in wManager.GetSegments()) 
+                    List<string> segments = new List<string>();
+                    foreach (var segment in wManager.GetSegments()) 
                     {
-                        segemnts.Add(segemnt.user + ":" + segemnt.text);
+                        segments.Add(segment.user + ":" + segment.text);
                     }
-                    result += GetSegments(segemnts.ToArray());
+                    result += GetSegments(segments.ToArray());
                 }
                 break;
 

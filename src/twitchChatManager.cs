@@ -96,16 +96,16 @@ public class ChatManager : MonoBehaviour
         // Removes the first three space-separated tokens and the leading ':', so ":a!a@host
         // PRIVMSG #chan :hi there" yields "hi there". user is the sender, the first token's name
         // between ':' and '!'.
-        string[] x = message.Split(' ');
+        string[] tokens = message.Split(' ');
         string chops = "";
         int _curr = 0;
-        foreach (string _chop in x)
+        foreach (string _chop in tokens)
         {
             chops += _chop + " ";
             _curr++;
             if (_curr == 3)
             {
-                user = x[0].Substring(1).Split('!')[0];
+                user = tokens[0].Substring(1).Split('!')[0];
                 break;
             }
         }

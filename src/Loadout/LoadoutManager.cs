@@ -529,9 +529,9 @@ namespace Loadout
                     // roll puts that name in its first row.
                     placeHolder = UIManager.TryGetImage(spritesPath, child.name);
                     allSprites.Add(UIManager.Texture2DToSprite(placeHolder));
-                    foreach (string segemntFile in child.segments)
+                    foreach (string segmentFile in child.segments)
                     {
-                        foreach (string line in ReadFile(segemntFile))
+                        foreach (string line in ReadFile(segmentFile))
                         {
                             placeHolder = UIManager.TryGetImage(spritesPath, line);
                             if (placeHolder)
@@ -547,9 +547,9 @@ namespace Loadout
                 return;
             }
             spritesPath = dataPath.Substring(0, dataPath.Length - 9) + "/Images/" + gameName;
-            foreach (string segemntFile in selectedLoadout.segments)
+            foreach (string segmentFile in selectedLoadout.segments)
             {
-                foreach (string line in ReadFile(segemntFile))
+                foreach (string line in ReadFile(segmentFile))
                 {
                     Texture2D placeHolder = UIManager.TryGetImage(spritesPath, line);
                     if (placeHolder)
